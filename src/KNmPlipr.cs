@@ -16,8 +16,8 @@ namespace KNmPliprBD
     public class KNmPlipr : IKNmPlipr, IAppServer, IDisposable
     {
         /// <summary>
-        /// This is replaced on every Set_Appserver and every reconnect. The old channel is not
-        /// closed at that point.
+        /// This is replaced on every Set_Appserver and every reconnect. The old channel is aborted
+        /// at that point.
         /// </summary>
         private IAppServerService com;
         /// <summary>
@@ -47,9 +47,8 @@ namespace KNmPliprBD
         {
             Set_Appserver(g_valueA, g_valueB);
 
-            // Only a login result of 1 counts as failure here. ProgramLogin returns 0 when its own
-            // call hits a communication error or a timeout, so the caller goes on to retry the
-            // original call.
+            // Only a login result of 1 counts as failure here. ProgramLogin also returns 1 when its
+            // own call hits a communication error or a timeout.
             if (this.ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
                 throw new COMException(g_Txterror);
@@ -61,6 +60,10 @@ namespace KNmPliprBD
             g_valueA = valueA;
             g_valueB = valueB;
 
+            if (com != null)
+            {
+                ((IClientChannel)com).Abort();
+            }
             com = new ServiceWrapper<IAppServerService>(valueA, valueB).Channel;
         }
 
@@ -102,17 +105,9 @@ namespace KNmPliprBD
             }
             catch (TimeoutException te)
             {
+                // The server may have applied the delta already, so it is not sent again.
                 InicializaServer();
-                object r;
-                r = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (r == null)
-                {
-                    return System.DBNull.Value;
-                }
-                else
-                {
-                    return r;
-                }
+                throw new COMException(te.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
@@ -356,13 +351,13 @@ namespace KNmPliprBD
             {
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0; 
+                return 1; 
             }
             catch (TimeoutException te)
             {
                 p_data_out = 0;
                 p_txtError = te.Message;
-                return 0;
+                return 1;
             }
             
             catch (Exception ex)
@@ -582,15 +577,9 @@ namespace KNmPliprBD
             }
             catch (TimeoutException te)
             {
+                // The server may have run the statement already, so it is not sent again.
                 InicializaServer();
-                object[] v_pDataIN = (object[])pDataIN;
-                object[] v_pDataOUT;
-                int respuesta;
-
-                respuesta = com.EjecutarSQL(v_pDataIN, out v_pDataOUT, out pStError);
-
-                pDataOUT = v_pDataOUT;
-                return respuesta;
+                throw new COMException(te.GetType().FullName + "  " + Message);
             }
             catch (Exception e)
             {

@@ -2,8 +2,10 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
+using System.Threading;
 using AppServer;
 using KNmPliprBD;
 using Xunit;
@@ -38,6 +40,37 @@ namespace KNmPliprBD.Tests
             string error;
             Assert.Equal(0, plipr.ProgramLogin(new object[] { "ana", "secret" }, out data, out error));
             return (object[])data;
+        }
+
+        private class SlowWriter : StringWriter
+        {
+            public override void WriteLine(string value)
+            {
+                base.WriteLine(value);
+                if (!value.StartsWith("ProgramLogin"))
+                {
+                    Thread.Sleep(2000);
+                }
+            }
+        }
+
+        // The server takes 2 s over the call and the channel waits 1 s; returns what the server logged.
+        private string TimedOut(Action call)
+        {
+            object channel = typeof(KNmPlipr).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(plipr);
+            ((IContextChannel)channel).OperationTimeout = TimeSpan.FromSeconds(1);
+            TextWriter console = Console.Out;
+            SlowWriter output = new SlowWriter();
+            Console.SetOut(output);
+            try
+            {
+                Assert.Contains("TimeoutException", Assert.Throws<COMException>(call).Message);
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+            return output.ToString();
         }
 
         [Fact]
@@ -127,6 +160,7 @@ namespace KNmPliprBD.Tests
             Assert.Equal(new object[] { "select 1" }, data);
             Assert.Equal(1, plipr.EjecutarSQL(new object[] { "" }, out data, out error));
             Assert.Equal("no statement to run", error);
+            Assert.Single(TimedOut(() => plipr.EjecutarSQL(new object[] { "insert x" }, out data, out error)).Split('\n'), line => line.StartsWith("EjecutarSQL"));
         }
 
         [Fact]
@@ -154,6 +188,7 @@ namespace KNmPliprBD.Tests
             plipr.AS_Execute("exe", "update x", ref param, ref owner);
             Assert.Equal("update x", param);
             Assert.Equal("upd,req,par,row,exe", plipr.AS_GetProviderNames());
+            Assert.Single(TimedOut(() => plipr.AS_ApplyUpdates("upd", "delta", 0, out errors, ref owner)).Split('\n'), line => line.StartsWith("AS_ApplyUpdates"));
         }
 
         [Fact]
