@@ -29,8 +29,8 @@ namespace KNmPliprBD
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_host;
+        private string g_port;
 
         public KNmPlipr()
         {
@@ -45,7 +45,7 @@ namespace KNmPliprBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
 
             // Only a login result of 1 counts as failure here. ProgramLogin also returns 1 when its
             // own call hits a communication error or a timeout.
@@ -55,16 +55,16 @@ namespace KNmPliprBD
             }
         }
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
 
             if (com != null)
             {
                 ((IClientChannel)com).Abort();
             }
-            com = new ServiceWrapper<IAppServerService>(valueA, valueB).Channel;
+            com = new ServiceWrapper<IAppServerService>(host, port).Channel;
         }
 
         #region IAppServer Members
@@ -622,7 +622,7 @@ namespace KNmPliprBD
         /// Must be called before any other member, because every call goes through the channel
         /// created here.
         /// </summary>
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
 
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
 
