@@ -413,9 +413,7 @@ namespace KNmPliprBD
         {
             try
             {
-                DateTime respuesta;
-                respuesta = com.BuscarFechaServidor();
-                return respuesta;
+                return com.BuscarFechaServidor();
             }
             catch (FaultException e)
             {
@@ -497,11 +495,7 @@ namespace KNmPliprBD
             try
             {
                 object[] v_pDataIN = (object[])pDataIN;
-                int respuesta;
-
-                respuesta = com.GenerarRMT(v_pDataIN);
-                
-                return respuesta;
+                return com.GenerarRMT(v_pDataIN);
             }
             catch (FaultException e)
             {
